@@ -258,16 +258,14 @@ namespace SFCModule.Control.Compile
 
         /// <summary>
         /// Allowed outgoing modes by node kind: conditions may be Common, SelectExit or
-        /// ParallelEnter; Jump and End only Common; other steps Common, SelectEnter or
-        /// ParallelExit.
+        /// ParallelEnter; Jump and End only End, since they have no Down port; other steps Common,
+        /// SelectEnter or ParallelExit.
         /// </summary>
         private RuleErr ConnectModeIsCorrect(SFCTreeNode node)
         {
             RuleErr err = new RuleErr();
             if (node.SelfNode == PrimitiveType.NodeCondition)
             {
-                // A Jump or End has no Down port, so GetConnectMode gives it End. Because of this,
-                // any such leaf fails here before CheckIsEndByJump runs.
                 if (node.ConnectMode != ConnectMode.Common && node.ConnectMode != ConnectMode.SelectExit && node.ConnectMode != ConnectMode.ParallelEnter)
                 {
                     err.XY = node.XY;
@@ -278,7 +276,7 @@ namespace SFCModule.Control.Compile
             }
             else if (node.SelfNode == PrimitiveType.NodeJump || node.SelfNode == PrimitiveType.NodeEnd)
             {
-                if (node.ConnectMode != ConnectMode.Common)
+                if (node.ConnectMode != ConnectMode.End)
                 {
                     err.XY = node.XY;
                     err.RuleErrType = RuleErrType.InvalidConnect;
@@ -469,6 +467,20 @@ namespace SFCModule.Control.Compile
 
             //检查多个开始节点
             err = CheckMultipleStartNodes(sfcNodeDic);
+            if (err.RuleErrType != RuleErrType.Success)
+            {
+                return err;
+            }
+
+            //检查相同的节点编号
+            err = CheckSameNodeNum(sfcNodeDic);
+            if (err.RuleErrType != RuleErrType.Success)
+            {
+                return err;
+            }
+
+            //检查跳转节点指向的编号
+            err = CheckJumpNodeNum(sfcNodeDic);
             if (err.RuleErrType != RuleErrType.Success)
             {
                 return err;
