@@ -1084,11 +1084,14 @@ namespace SFCModule.Control.UIAction
                                 break;
                             }
 
-                            //进行移动
+                            //进行移动，只在向下连接的图元下方留下竖线
                             for (int i = itemKeyValue.Key.X; i <= rightX; i++)
                             {
                                 items[new Point(i, itemKeyValue.Key.Y - relativeHeight)] = items[new Point(i, itemKeyValue.Key.Y - relativeHeight + 1)];
-                                items[new Point(i, itemKeyValue.Key.Y - relativeHeight + 1)] = new LineVerticalBar();
+                                if (items[new Point(i, itemKeyValue.Key.Y - relativeHeight)].DataStreamDirs.Contains(Directions.Down))
+                                    items[new Point(i, itemKeyValue.Key.Y - relativeHeight + 1)] = new LineVerticalBar();
+                                else
+                                    items.Remove(new Point(i, itemKeyValue.Key.Y - relativeHeight + 1));
                             }
 
                             relativeHeight++;
