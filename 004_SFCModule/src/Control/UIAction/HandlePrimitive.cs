@@ -202,11 +202,14 @@ namespace SFCModule.Control.UIAction
             string nodeType = node is NodeCondition ? "J" : "S";
             try
             {
-                NodeInfoDialog dialog = new NodeInfoDialog(nodeType, node.Num);
-                dialog.StartPosition = FormStartPosition.Manual;
-                dialog.Location = dgv.PointToScreen(dgv.GetCellDisplayRectangle(p.X, p.Y, false).Location);
-                dialog.ShowDialog();
-                int num = dialog.NodeNum;
+                int num;
+                using (NodeInfoDialog dialog = new NodeInfoDialog(nodeType, node.Num))
+                {
+                    dialog.StartPosition = FormStartPosition.Manual;
+                    dialog.Location = dgv.PointToScreen(dgv.GetCellDisplayRectangle(p.X, p.Y, false).Location);
+                    dialog.ShowDialog();
+                    num = dialog.NodeNum;
+                }
                 if (num == node.Num) return false;
                 if (!(node is NodeJump || node is NodeEnd) && GetUsedNums(sfcBlock, nodeType).Contains(num))
                 {
