@@ -65,7 +65,7 @@ namespace SFCModule.Control.UIAction
         {
             if (dgv.CurrentCell == null) return false;
             int column = dgv.CurrentCell.ColumnIndex;
-            if (sfcBlock.PrimitiveTree.PrimitiveDic.Keys.Any(p => p.X >= column && p.X == dgv.ColumnCount - 1)) return false;
+            if (sfcBlock.PrimitiveTree.PrimitiveDic.Keys.Any(p => p.X == dgv.ColumnCount - 1)) return false;
             return Move(sfcBlock, p => p.X >= column, 1, 0);
         }
 

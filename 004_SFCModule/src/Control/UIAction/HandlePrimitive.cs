@@ -147,24 +147,27 @@ namespace SFCModule.Control.UIAction
                 while (InBranch(items, new Point(x, p.Y), k) && items[new Point(x, p.Y)].Type != k[0]) x--;
                 return InBranch(items, new Point(x, p.Y), k) && x < p.X;
             });
-            PrimitiveType type = kind == null ? PrimitiveType.NodeStart : items[p].Type;
-            if (add && kind != null && type == kind[3] && items.ContainsKey(new Point(p.X + 1, p.Y)))
+            if (kind != null)
             {
-                items[p] = NewPrimitive(kind[1]);
-                return true;
-            }
-            if (!add && kind != null && type == kind[1])
-            {
-                items[p] = NewPrimitive(kind[3]);
-                return true;
-            }
-            int middle = p.X - 1;
-            while (kind != null && type == kind[2] && items[new Point(middle, p.Y)].Type == kind[3]) middle--;
-            if (!add && kind != null && type == kind[2] && items[new Point(middle, p.Y)].Type == kind[1])
-            {
-                for (int x = middle + 1; x <= p.X; x++) items.Remove(new Point(x, p.Y));
-                items[new Point(middle, p.Y)] = NewPrimitive(kind[2]);
-                return true;
+                PrimitiveType type = items[p].Type;
+                if (add && type == kind[3] && items.ContainsKey(new Point(p.X + 1, p.Y)))
+                {
+                    items[p] = NewPrimitive(kind[1]);
+                    return true;
+                }
+                if (!add && type == kind[1])
+                {
+                    items[p] = NewPrimitive(kind[3]);
+                    return true;
+                }
+                int middle = p.X - 1;
+                while (type == kind[2] && items[new Point(middle, p.Y)].Type == kind[3]) middle--;
+                if (!add && type == kind[2] && items[new Point(middle, p.Y)].Type == kind[1])
+                {
+                    for (int x = middle + 1; x <= p.X; x++) items.Remove(new Point(x, p.Y));
+                    items[new Point(middle, p.Y)] = NewPrimitive(kind[2]);
+                    return true;
+                }
             }
             ShowErr(add ? "必须在分支结构中增加分支" : "必须在分支结构中减少分支");
             return false;
