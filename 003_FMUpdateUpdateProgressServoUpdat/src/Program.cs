@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using FM_Update.Common;
 using FM_Update.Communication;
 using FM_Update.UpdateProgress.ServoUpdate;
@@ -16,6 +17,11 @@ namespace FM_Update
             {
                 Console.WriteLine("用法: FM_Update <串口> <固件文件>");
                 return 2;
+            }
+            if (!File.Exists(args[1]))
+            {
+                Console.WriteLine("固件文件不存在 " + args[1]);
+                return 1;
             }
             CommProtocol_DoNetSerialPort protocol = new CommProtocol_DoNetSerialPort(args[0], 115200);
             ServoUpdateProgress progress = new ServoUpdateProgress();

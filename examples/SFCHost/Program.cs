@@ -106,7 +106,7 @@ namespace SFCHost
             SFCBlock block = NewBlock();
             block.PrimitiveTree.PrimitiveDic = Path.GetExtension(dialog.FileName) == ".bin"
                 ? SaveOpen.OpenProjectBin(dialog.FileName) : SaveOpen.OpenProjectXml(dialog.FileName);
-            block.OperateHistory.OperateDic(block.PrimitiveTree.PrimitiveDic);
+            block.OperateHistory = new OperateHistory(block.PrimitiveTree.PrimitiveDic);
             m_view.SFCBlock = block;
         }
 

@@ -277,6 +277,7 @@ namespace XNetGateway
                     return Ok(data.Skip(offset).Take(length).ToArray());
                 case 0x14:
                     offset = f.Int(4);
+                    if (offset > data.Length) return Err(ErrAddressExceed);
                     f.Int(4);
                     byte[] chunk = f.Rest();
                     Array.Copy(chunk, 0, data, offset, Math.Min(chunk.Length, data.Length - offset));

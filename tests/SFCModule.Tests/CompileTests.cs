@@ -132,6 +132,17 @@ namespace SFCModule.Tests
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task Arrange_ReturnsAndKeepsTheNodesWhenColumnZeroIsFree()
+        {
+            SFCBlock block = Block(Chart("S0", "se< se>", ". J0", ". C1", ". J1", ". G0"));
+            block.CheckRule();
+            Assert.Equal(RuleErrType.Success, block.PrimitiveTree.Err.RuleErrType);
+            System.Threading.Tasks.Task arrange = System.Threading.Tasks.Task.Run(() => HandleNodeTree.TranNodeTree(block));
+            Assert.Same(arrange, await System.Threading.Tasks.Task.WhenAny(arrange, System.Threading.Tasks.Task.Delay(10000)));
+            Assert.Equal(5, block.PrimitiveTree.PrimitiveDic.Values.OfType<GraphicsNode>().Count());
+        }
+
+        [Fact]
         public void MonitorProcess_MarksStepsOnOffOrErr()
         {
             SFCBlock block = Block(Chart("S0", "J0", "C1", "J1", "C2", "J2", "G0"));

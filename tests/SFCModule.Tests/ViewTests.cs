@@ -146,6 +146,19 @@ namespace SFCModule.Tests
         }
 
         [Fact]
+        public void Actions_GrowTheGridToHoldTheChart()
+        {
+            _block.PrimitiveTree.PrimitiveDic = ChartBuilder.Chart(CompileTests.Linear);
+            int rows = _view.DGV.RowCount;
+            for (int i = 0; i < rows; i++) Draw("InsertRow", 0, 0, 0, 0);
+            Assert.Equal("↓ S0", _view.DGV[0, rows + 4].Value);
+            int last = _view.DGV.RowCount - 1;
+            Draw("DrawEndNode", 1, last, 1, last);
+            Assert.Equal("END S0", _view.DGV[1, last].Value);
+            Assert.True(_view.DGV.RowCount > last + 1);
+        }
+
+        [Fact]
         public void CopyCutPaste_FreshNumbersAndLadderSections()
         {
             Dictionary<string, string> ladders = new Dictionary<string, string> { { "S0", "LD X0" }, { "J0", "LD X1" }, { "S1", "OUT Y0" } };

@@ -24,7 +24,7 @@ namespace SFCModule.SFC
         /// <summary>
         /// 操作历史（撤销/重做）
         /// </summary>
-        public OperateHistory OperateHistory { get; private set; }
+        public OperateHistory OperateHistory { get; set; }
 
         /// <summary>
         /// 宿主提供的步状态查询，为null时不监视

@@ -104,7 +104,9 @@ namespace SFCModule.Utility
 			      "未知的节点类型","undefine node type",
 			      "不同类型的分支不能合并","different branch can't merge",
 			      "存在多个开始节点", "Has Multiple Start Nodes",
-			      "标号已存在，无法完成修改", "The label already exists,cannot be modified"
+			      "标号已存在，无法完成修改", "The label already exists,cannot be modified",
+			      "是否同时粘贴所复制步的梯形图段？", "Paste the ladder sections of the copied steps as well?",
+			      "粘贴", "Paste"
 				});
 		}
 		

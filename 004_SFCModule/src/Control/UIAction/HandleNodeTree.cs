@@ -1269,6 +1269,13 @@ namespace SFCModule.Control.UIAction
                 int relativeWidth = 1;
                 while (true)
                 {
+                    //左侧已是分支线的最左端，或已到第0列
+                    Primitive left;
+                    if (!items.TryGetValue(new Point(firstPoint.X - relativeWidth, firstPoint.Y), out left) ||
+                        left is LineSelectEnterLeft || left is LineParallelEnterLeft)
+                    {
+                        return;
+                    }
                     // When the branch ends in a NodeEnd or NodeJump, that bottom cell must have a
                     // free cell beside it as well. When it ends in an exit junction, the bottom
                     // row is not checked, because the horizontal junction line already runs
@@ -1279,9 +1286,9 @@ namespace SFCModule.Control.UIAction
                         //如果分支有末端终止符,则遍历到终止符，而不是分支的末端
                         for (int i = firstPoint.Y + 1; i <= lastPoint.Y; i++)
                         {
-                            // The top row, firstPoint.Y, is never checked. It lies on the entry
+                            // The top row, firstPoint.Y, is not checked here. It lies on the entry
                             // junction's horizontal line, so the cell to its left is expected to
-                            // be occupied.
+                            // be occupied; the loop's first check stops at the junction's left end.
                             if (items.ContainsKey(new Point(firstPoint.X - relativeWidth, i)))
                             {
                                 return;

@@ -104,6 +104,7 @@ namespace SFCModule.Control.UIAction
             {
                 view.SFCBlock.OperateHistory.OperateDic(view.SFCBlock.PrimitiveTree.PrimitiveDic);
             }
+            HandleDGV.ReSize(view);         //表格容纳整个图并留出绘图行
             // The state is reset before CheckRule runs, so a rule check that throws still leaves
             // no action pending.
             ActionEnv.InitManualState();
