@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Threading.Tasks;
 using SFCModule.Control;
 using SFCModule.Control.Compile;
 using SFCModule.Control.UIAction;
@@ -132,13 +133,13 @@ namespace SFCModule.Tests
         }
 
         [Fact]
-        public async System.Threading.Tasks.Task Arrange_ReturnsAndKeepsTheNodesWhenColumnZeroIsFree()
+        public async Task Arrange_ReturnsAndKeepsTheNodesWhenColumnZeroIsFree()
         {
             SFCBlock block = Block(Chart("S0", "se< se>", ". J0", ". C1", ". J1", ". G0"));
             block.CheckRule();
             Assert.Equal(RuleErrType.Success, block.PrimitiveTree.Err.RuleErrType);
-            System.Threading.Tasks.Task arrange = System.Threading.Tasks.Task.Run(() => HandleNodeTree.TranNodeTree(block));
-            Assert.Same(arrange, await System.Threading.Tasks.Task.WhenAny(arrange, System.Threading.Tasks.Task.Delay(10000)));
+            Task arrange = Task.Run(() => HandleNodeTree.TranNodeTree(block));
+            Assert.Same(arrange, await Task.WhenAny(arrange, Task.Delay(10000)));
             Assert.Equal(5, block.PrimitiveTree.PrimitiveDic.Values.OfType<GraphicsNode>().Count());
         }
 
