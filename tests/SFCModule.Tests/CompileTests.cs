@@ -47,7 +47,9 @@ namespace SFCModule.Tests
         [Fact]
         public void WellFormedCharts_PassTheRuleCheck()
         {
-            foreach (string[] chart in new[] { Linear, Branches })
+            // The last chart's merge bar starts under a jump, so its left end is numbered only from the right.
+            string[] mergeAfterJump = { "S0", "se< se+ se>", "J0 J1 J2", "C1 C2 C3", "J3 J4 J5", "G0 | |", "sx< sx+ sx>", "C4", "J6", "G0" };
+            foreach (string[] chart in new[] { Linear, Branches, mergeAfterJump })
             {
                 RuleErr err = Check(chart);
                 Assert.Equal(RuleErrType.Success, err.RuleErrType);

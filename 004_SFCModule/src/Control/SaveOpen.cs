@@ -182,11 +182,15 @@ namespace SFCModule.Control
 
             //保存为xml文件
             FileStream fs = new FileStream(projectPath, FileMode.Create);
-
-            XmlSerializer xmls = new XmlSerializer(typeof(List<PrimitiveSaveTree>));
-            xmls.Serialize(fs, dataStructures);
-            // Close is not reached if Serialize throws, and the stream then stays open.
-            fs.Close();
+            try
+            {
+                XmlSerializer xmls = new XmlSerializer(typeof(List<PrimitiveSaveTree>));
+                xmls.Serialize(fs, dataStructures);
+            }
+            finally
+            {
+                fs.Close();
+            }
         }
 
         /// <summary>
@@ -204,8 +208,15 @@ namespace SFCModule.Control
 
             //反序列化XML文件内容
             XmlSerializer xmls = new XmlSerializer(typeof(List<PrimitiveSaveTree>));
-            List<PrimitiveSaveTree> dataStructure = (List<PrimitiveSaveTree>)xmls.Deserialize(fs);
-            fs.Close();
+            List<PrimitiveSaveTree> dataStructure;
+            try
+            {
+                dataStructure = (List<PrimitiveSaveTree>)xmls.Deserialize(fs);
+            }
+            finally
+            {
+                fs.Close();
+            }
 
             Dictionary<Point, Primitive> primitiveDic = ListToDic(dataStructure);
 
@@ -229,8 +240,14 @@ namespace SFCModule.Control
             FileStream fs = new FileStream(projectPath, FileMode.Create);
 
             BinaryFormatter binaryFormatter = new BinaryFormatter();
-            binaryFormatter.Serialize(fs, dataStructures);
-            fs.Close();
+            try
+            {
+                binaryFormatter.Serialize(fs, dataStructures);
+            }
+            finally
+            {
+                fs.Close();
+            }
         }
 
         /// <summary>
@@ -252,8 +269,15 @@ namespace SFCModule.Control
             binaryFormatter.Binder = new SaveTreeBinder();
             // The "as" cast yields null for a graph of another shape, and ListToDic then throws
             // when it enumerates that null.
-            List<PrimitiveSaveTree> dataStructure = binaryFormatter.Deserialize(fs) as List<PrimitiveSaveTree>;
-            fs.Close();
+            List<PrimitiveSaveTree> dataStructure;
+            try
+            {
+                dataStructure = binaryFormatter.Deserialize(fs) as List<PrimitiveSaveTree>;
+            }
+            finally
+            {
+                fs.Close();
+            }
             
             Dictionary<Point, Primitive> primitiveDic = ListToDic(dataStructure);
 
@@ -283,8 +307,14 @@ namespace SFCModule.Control
             FileStream fs = new FileStream(projectPath, FileMode.Create);
 
             XmlSerializer xmls = new XmlSerializer(typeof(List<List<PrimitiveSaveTree>>));
-            xmls.Serialize(fs, dataStructuresList);
-            fs.Close();
+            try
+            {
+                xmls.Serialize(fs, dataStructuresList);
+            }
+            finally
+            {
+                fs.Close();
+            }
 
             return true;
         }
@@ -306,8 +336,14 @@ namespace SFCModule.Control
             FileStream fs = new FileStream(projectPath, FileMode.Create);
 
             BinaryFormatter binaryFormatter = new BinaryFormatter();
-            binaryFormatter.Serialize(fs, dataStructuresList);
-            fs.Close();
+            try
+            {
+                binaryFormatter.Serialize(fs, dataStructuresList);
+            }
+            finally
+            {
+                fs.Close();
+            }
 
             return true;
         }
@@ -326,8 +362,15 @@ namespace SFCModule.Control
 
             //反序列化XML文件内容
             XmlSerializer xmls = new XmlSerializer(typeof(List<List<PrimitiveSaveTree>>));
-            List<List<PrimitiveSaveTree>> dataStructuresList = (List<List<PrimitiveSaveTree>>)xmls.Deserialize(fs);
-            fs.Close();
+            List<List<PrimitiveSaveTree>> dataStructuresList;
+            try
+            {
+                dataStructuresList = (List<List<PrimitiveSaveTree>>)xmls.Deserialize(fs);
+            }
+            finally
+            {
+                fs.Close();
+            }
             
             // Blocks are rebuilt in file order, matching the order in which they were saved.
             foreach (List<PrimitiveSaveTree> dataStructures in dataStructuresList)
@@ -351,8 +394,19 @@ namespace SFCModule.Control
             BinaryFormatter binaryFormatter = new BinaryFormatter();
             // Uses the same type whitelist as the single-block binary load.
             binaryFormatter.Binder = new SaveTreeBinder();
-            List<List<PrimitiveSaveTree>> dataStructuresList = binaryFormatter.Deserialize(fs) as List<List<PrimitiveSaveTree>>;
-            fs.Close();
+            List<List<PrimitiveSaveTree>> dataStructuresList;
+            try
+            {
+                dataStructuresList = binaryFormatter.Deserialize(fs) as List<List<PrimitiveSaveTree>>;
+            }
+            finally
+            {
+                fs.Close();
+            }
+            if (dataStructuresList == null)
+            {
+                return false;
+            }
             
             foreach (List<PrimitiveSaveTree> dataStructures in dataStructuresList)
             {

@@ -3,6 +3,7 @@ using SFCModule.Utility;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 
 namespace SFCModule.Control.Compile
 {
@@ -13,7 +14,7 @@ namespace SFCModule.Control.Compile
     public class NodeTree
     {
         /// <summary>
-        /// Next free line number; it starts at 1 because -1 marks "no neighbour" and "isolated".
+        /// Next free line number; it starts at 1 because -1 marks "no neighbour".
         /// </summary>
         private int virturalLineNum = 1;
         private List<Point> m_isolatedLines;
@@ -103,11 +104,13 @@ namespace SFCModule.Control.Compile
                 }
             }
 
-            // With no numbered neighbour yet, the line is only recorded as isolated; its ports
-            // still get -1 written in.
+            // With no numbered neighbour yet, the line takes a fresh number that later neighbours
+            // join, and is recorded as isolated until the removal looks again.
             if (num == -1)
             {
                 m_isolatedLines.Add(keyValuePair.Key);
+                num = virturalLineNum;
+                virturalLineNum++;
             }
 
             foreach (Directions item in dataStreamDirs)
@@ -195,13 +198,18 @@ namespace SFCModule.Control.Compile
         }
 
         /// <summary>
-        /// This changes the caller's dictionary, so the caller loses these cells as well.
+        /// This changes the caller's dictionary, so the caller loses these cells as well. A line
+        /// that a node joined later through its number is kept.
         /// </summary>
         private void RemoveIsolatedLine(Dictionary<Point, Primitive> sfcNodeDic)
         {
             foreach (Point item in m_isolatedLines)
             {
-                sfcNodeDic.Remove(item);
+                int num = m_virturalLineDic[item].DataStreamNumDic.Values.First();
+                if (!m_virturalLineDic.Values.Any(line => line.IsNode && line.DataStreamNumDic.ContainsValue(num)))
+                {
+                    sfcNodeDic.Remove(item);
+                }
             }
         }
 

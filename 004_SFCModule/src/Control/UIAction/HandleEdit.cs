@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using SFCModule.Model;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Drawing;
 using SFCModule.View;
@@ -122,6 +123,7 @@ namespace SFCModule.Control.UIAction
                 {
                     isActSuccess = true;
                 }
+                form.Dispose();
 
                 ActionEnv.IsVDown_auto = false;
                 ActionEnv.IsCtrlDown_auto = false;
@@ -143,7 +145,16 @@ namespace SFCModule.Control.UIAction
                     return false;
                 MemoryStream stream = new MemoryStream(buf);
                 BinaryFormatter bf = new BinaryFormatter();
-                List<ClipboardData> copyData = bf.Deserialize(stream) as List<ClipboardData>;
+                bf.Binder = new ClipboardDataBinder();
+                List<ClipboardData> copyData;
+                try
+                {
+                    copyData = bf.Deserialize(stream) as List<ClipboardData>;
+                }
+                catch (SerializationException)
+                {
+                    return false;
+                }
                 if (copyData == null)
                     return false;
                 Dictionary<Point, Primitive> copySFCNodesDict = new Dictionary<Point, Primitive>();
@@ -202,6 +213,23 @@ namespace SFCModule.Control.UIAction
                     sfcNodes.Add(p, newPrimitive);
                 }
                 return true;
+            }
+        }
+
+        /// <summary>
+        /// 只允许反序列化剪贴板数据类型
+        /// </summary>
+        sealed class ClipboardDataBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                Type checkType = (type != null && type.IsArray) ? type.GetElementType() : type;
+                if (checkType == typeof(List<ClipboardData>) || checkType == typeof(ClipboardData) || checkType == typeof(Point)
+                    || checkType == typeof(List<Directions>) || checkType == typeof(Directions) || checkType == typeof(PrimitiveType)
+                    || (checkType != null && checkType.IsSubclassOf(typeof(Primitive))))
+                    return type;
+                throw new SerializationException("Unexpected type: " + typeName);
             }
         }
 
