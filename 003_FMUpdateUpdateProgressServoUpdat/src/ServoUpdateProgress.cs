@@ -237,7 +237,8 @@ namespace FM_Update.UpdateProgress.ServoUpdate
    
         bool ReadAck(out Byte ack, out UInt16 ack_crc)
         {
-            while (true)
+            Stopwatch watch = Stopwatch.StartNew();
+            while (watch.ElapsedMilliseconds < Appconfig.AckTimeOut)
             {
                 if(_protocol.ReadByte(out ack))
                 {
@@ -265,6 +266,9 @@ namespace FM_Update.UpdateProgress.ServoUpdate
                 }
                 Thread.Sleep(10);
             }
+            ack = 0;
+            ack_crc = 0;
+            return false;
         }
 
         UpdateErr ReadEraseAck(uint addr)
@@ -299,12 +303,13 @@ namespace FM_Update.UpdateProgress.ServoUpdate
         UpdateErr EraseAllSecFlash(FileDownLoadStruct fileDown)
         {
             UpdateErr te = UpdateErr.Success;
-               int index = 0;
+            for (int index = 0; index < fileDown.SecList.Count; index++)
+            {
                 uint memSecAddr = fileDown.SecList[index].MemAddr;
                 uint secLen = fileDown.SecList[index].SecLen;
                 te = EraseSecFlash(memSecAddr, secLen, (byte)fileDown.FileInfo.CPU, fileDown.IsMutiServo, fileDown.ModelInfo.BootVersion);
                 if (te != UpdateErr.Success) return te;
-                
+            }
             return UpdateErr.Success;
         }
 
@@ -378,7 +383,8 @@ namespace FM_Update.UpdateProgress.ServoUpdate
 
         UpdateErr WriteAck()
         {
-            while (true)
+            Stopwatch watch = Stopwatch.StartNew();
+            while (watch.ElapsedMilliseconds < Appconfig.AckTimeOut)
             {
                 byte ack;
                 UInt16 ack_crc;
@@ -399,6 +405,7 @@ namespace FM_Update.UpdateProgress.ServoUpdate
                 }
                 Thread.Sleep(10);
             }
+            return UpdateErr.WriteFlashFail;
         }
 
         UpdateErr WriteAllSecData(FileDownLoadStruct fileDown)

@@ -1,7 +1,9 @@
 // Stand-in for the servo drive's serial bootloader (the drive is a device and is not rebuilt).
 // It answers what FM_Update sends on the other end of a serial line (e.g. a socat pty pair):
 // the handshake, the model information (0x49), erase (0x45) and write (0x57) frames, and keeps
-// its flash image in a file so that a run can be compared with the firmware bytes.
+// its flash image in a file so that a run can be compared with the firmware bytes. An image
+// that is already there is kept, and writing only clears bits, as on flash, so that a write to
+// an unerased area shows.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,13 +22,13 @@ namespace ServoDrive
         static ushort _bootVersion;
 
         /// <summary>
-        /// ServoDrive 串口 Flash映像文件 类型 系列 型号 硬件版本 BOOT版本 轴数 [badcrc|refusewrite]
+        /// ServoDrive 串口 Flash映像文件 类型 系列 型号 硬件版本 BOOT版本 轴数 [badcrc|refusewrite|silenterase|silentwrite]
         /// </summary>
         static int Main(string[] args)
         {
             if (args.Length < 8)
             {
-                Console.WriteLine("usage: ServoDrive <port> <flash image> <type> <series> <model> <hw version> <boot version> <axes> [badcrc|refusewrite]");
+                Console.WriteLine("usage: ServoDrive <port> <flash image> <type> <series> <model> <hw version> <boot version> <axes> [badcrc|refusewrite|silenterase|silentwrite]");
                 return 2;
             }
             ushort[] words = new ushort[5];
@@ -35,8 +37,8 @@ namespace ServoDrive
             _axes = (int)ParseNumber(args[7]);
             string fault = args.Length > 8 ? args[8] : "";
 
-            _flash = new FileStream(args[1], FileMode.Create, FileAccess.ReadWrite);
-            WriteFlash(0, FlashSize, null);
+            _flash = new FileStream(args[1], FileMode.OpenOrCreate, FileAccess.ReadWrite);
+            if (_flash.Length == 0) WriteFlash(0, FlashSize, null);
             _port = new SerialPort(args[0], 115200);
             _port.Open();
             Console.WriteLine("ServoDrive ready on " + args[0]);
@@ -59,7 +61,7 @@ namespace ServoDrive
                 }
                 else if (code == 0x45 || code == 0x57)
                 {
-                    HandleFrame(code, fault == "refusewrite");
+                    HandleFrame(code, fault);
                 }
             }
         }
@@ -135,7 +137,7 @@ namespace ServoDrive
         /// <summary>
         /// 擦除帧：0x45 [轴号] 地址(4) CRC(2)；写帧：0x57 [轴号] 地址(4) 长度(BOOT版本不大于4时1字节，否则2字节) 数据 CRC(2)
         /// </summary>
-        static void HandleFrame(byte code, bool refuseWrite)
+        static void HandleFrame(byte code, string fault)
         {
             List<byte> frame = new List<byte> { code };
             if (_axes > 1) frame.Add(ReadByte());
@@ -151,7 +153,8 @@ namespace ServoDrive
             ServoCRC.CRC_ResetCRC(ref crc);
             ServoCRC.CRC_AddByteArray(ref crc, frame.ToArray(), frame.Count);
             uint frameCRC = ReadBigEndian(new List<byte>(), 2);
-            if (frameCRC != crc || addr >= FlashSize || (data != null && refuseWrite))
+            if (fault == (data != null ? "silentwrite" : "silenterase")) return;
+            if (frameCRC != crc || addr >= FlashSize || (data != null && fault == "refusewrite"))
             {
                 SendWithCRC(new List<byte> { 0x03 });
                 return;
@@ -169,7 +172,7 @@ namespace ServoDrive
         }
 
         /// <summary>
-        /// data为null时擦除（写0xFF）
+        /// data为null时擦除（写0xFF），否则写入只能把1变成0
         /// </summary>
         static void WriteFlash(uint addr, int length, byte[] data)
         {
@@ -177,6 +180,13 @@ namespace ServoDrive
             {
                 data = new byte[length];
                 for (int i = 0; i < length; i++) data[i] = 0xFF;
+            }
+            else
+            {
+                byte[] old = new byte[length];
+                _flash.Seek(addr, SeekOrigin.Begin);
+                _flash.ReadExactly(old, 0, length);
+                for (int i = 0; i < length; i++) data[i] &= old[i];
             }
             _flash.Seek(addr, SeekOrigin.Begin);
             _flash.Write(data, 0, length);

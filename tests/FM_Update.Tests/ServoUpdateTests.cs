@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using FM_Update.Common;
 using Xunit;
 
@@ -22,6 +23,7 @@ namespace FM_Update.Tests
             foreach (Process p in _processes) { try { p.Kill(true); } catch (Exception) { } }
             Appconfig.ServoCPUCount = 1;
             Appconfig.LogMode = 0;
+            Appconfig.AckTimeOut = 30000;
         }
 
         Process Start(string file, string args, Func<bool> ready)
@@ -45,8 +47,9 @@ namespace FM_Update.Tests
             Console.SetOut(output);
             try
             {
-                int code = (int)typeof(Appconfig).Assembly.EntryPoint.Invoke(null, new object[] { new[] { fm, file } });
-                return (code, output.ToString());
+                Task<int> main = Task.Run(() => (int)typeof(Appconfig).Assembly.EntryPoint.Invoke(null, new object[] { new[] { fm, file } }));
+                Assert.True(main.Wait(60000), "FM_Update did not finish");
+                return (main.Result, output.ToString());
             }
             finally
             {
@@ -139,6 +142,20 @@ namespace FM_Update.Tests
         }
 
         [Fact]
+        public void TwoSections_Boot4_BothErasedBeforeWriting()
+        {
+            byte[] file = NewFile(1, (1, 1, 0, 0x10000, 4096), (1, 1, 0, 0x30000, 2048));
+            file[24] = 1;   // one part, holding both sections
+            file[36] = 2;
+            Utility.CRC16(file, file.Length - 2, out file[file.Length - 1], out file[file.Length - 2]);
+            File.WriteAllBytes(Path.Combine(_dir, "flash.bin"), new byte[1024 * 1024]);
+            var run = Update(file, "0x31 2 7 3 4 1");
+            Assert.Equal(0, run.code);
+            Assert.Equal(Data(file, 0, 4096), Flash(0x10000, 4096));
+            Assert.Equal(Data(file, 0, 2048), Flash(0x30000, 2048));
+        }
+
+        [Fact]
         public void MultiAxisDrive_HandshakesAndChecksPerAxis()
         {
             Appconfig.ServoCPUCount = 2;
@@ -176,8 +193,11 @@ namespace FM_Update.Tests
         [InlineData("0x32 2 7 3 5 1", UpdateErr.DeviceNotMatch)]
         [InlineData("0x31 2 7 3 5 1 badcrc", UpdateErr.RequestDeviceInfoTimeout)]
         [InlineData("0x31 2 7 3 5 1 refusewrite", UpdateErr.WriteFlashFail)]
+        [InlineData("0x31 2 7 3 5 1 silenterase", UpdateErr.EraseFlashTimeOut)]
+        [InlineData("0x31 2 7 3 5 1 silentwrite", UpdateErr.WriteFlashFail)]
         public void DriveRefusals_EndTheRun(string driveArgs, UpdateErr expected)
         {
+            Appconfig.AckTimeOut = 2000;
             var run = Update(NewFile(1, (1, 1, 0, 0x10000, 1024)), driveArgs);
             Assert.Equal(1, run.code);
             Assert.EndsWith(expected + Environment.NewLine, run.output);

@@ -18,10 +18,16 @@ namespace FM_Update.Common
         /// </summary>
         internal static int LogMode { get; set; }
 
+        /// <summary>
+        /// 等待擦除、写入应答的最长时间（毫秒）
+        /// </summary>
+        internal static int AckTimeOut { get; set; }
+
         static Appconfig()
         {
             ServoCPUCount = 1;
             LogMode = 0;
+            AckTimeOut = 30000;
             string file = Path.Combine(AppContext.BaseDirectory, "Appconfig.ini");
             if (!File.Exists(file)) return;
             foreach (string line in File.ReadAllLines(file))
@@ -31,6 +37,7 @@ namespace FM_Update.Common
                 if (pair.Length != 2 || !int.TryParse(pair[1].Trim(), out value)) continue;
                 if (pair[0].Trim() == "ServoCPUCount") ServoCPUCount = value;
                 else if (pair[0].Trim() == "LogMode") LogMode = value;
+                else if (pair[0].Trim() == "AckTimeOut") AckTimeOut = value;
             }
         }
     }
