@@ -247,7 +247,15 @@ namespace XNetSocketClient
             if (hadFindThisDev) return device;
 
             /// 销毁ng网关
-            if (device != null) device.Disconnect();
+            try
+            {
+                if (device != null) device.Disconnect();
+            }
+            catch (Exception)
+            {
+                // The delete command can't be sent once the gateway has dropped the connection;
+                // errmsg keeps the reason the search failed.
+            }
             return null;
         }
         public void Connect_Find_Device()

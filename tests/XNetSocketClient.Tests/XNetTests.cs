@@ -83,11 +83,24 @@ namespace XNetSocketClient.Tests
         }
 
         [Fact]
-        public void FindLocalDevice_NothingListening_ReturnsNullWithMessage()
+        public void FindLocalDevice_NothingListeningOrDropped_ReturnsNullWithMessage()
         {
             string errmsg;
             Assert.Null(XNet.FindLocalDevice("127.0.0.1", GatewayFixture.FreePort(), DeviceType.PLC, out errmsg));
             Assert.NotEmpty(errmsg);
+
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                TcpClient client = listener.AcceptTcpClient();
+                client.GetStream().Read(new byte[64], 0, 64);
+                client.LingerState = new LingerOption(true, 0);
+                client.Close();
+            }).Start();
+            Assert.Null(XNet.FindLocalDevice("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, DeviceType.PLC, out errmsg));
+            Assert.NotEmpty(errmsg);
+            listener.Stop();
         }
 
         [Fact]
