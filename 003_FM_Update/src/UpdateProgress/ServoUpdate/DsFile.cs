@@ -26,12 +26,12 @@ namespace FM_Update.UpdateProgress.ServoUpdate
             using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
             {
                 //文件大于1M 说明是多轴的伺服文件 则不支持此文件下载尝试 
-                if (fs.Length > 1024 * 1024)
+                if (fs.Length > _maxLen)
                 {
                     return UpdateErr.UnSupportFmFileFormat;
                 }
                 fs.Read(m_buffer, 0, (int) fs.Length);//读到缓冲区m_buffer
-                for (uint i = 1024 * 1024 - 1; i >= 1024 * 8; i--)
+                for (uint i = _maxLen - 1; i >= 1024 * 8; i--)
                 {
                     m_buffer[i] = m_buffer[i-1024*8];//文件从1024*8处开始重新填充 前面的为0
                 }
@@ -39,7 +39,7 @@ namespace FM_Update.UpdateProgress.ServoUpdate
                 {
                     uint offsetStart = 1024*8;
                     //不匹配 需要从16K开始填充
-                    for (uint i = 1024 * 1024 - 1; i >= 1024 * 8*2; i--)
+                    for (uint i = _maxLen - 1; i >= 1024 * 8*2; i--)
                     {
                         m_buffer[i] = m_buffer[i - offsetStart];//文件从1024*16处开始重新填充 前面的为0
                     }

@@ -15,7 +15,7 @@ namespace FM_Update.UpdateProgress.ServoUpdate
 {
    internal class ServoUpdateProgress:IUpdateProgress
     {
-        CommProtocol_DoNetSerialPort _protocol;
+        ICommProtocol _protocol;
         private ushort _crc;
 
         public E_ProgressType progressType
@@ -50,7 +50,7 @@ namespace FM_Update.UpdateProgress.ServoUpdate
 
         public bool SetProtocol(ICommProtocol protocol,E_CommMode commMode)
         {
-            _protocol =protocol as CommProtocol_DoNetSerialPort;
+            _protocol =protocol;
             return _protocol.Connect();
         }
 
@@ -302,13 +302,13 @@ namespace FM_Update.UpdateProgress.ServoUpdate
 
         UpdateErr EraseAllSecFlash(FileDownLoadStruct fileDown)
         {
-            UpdateErr te = UpdateErr.Success;
+            UpdateErr backErr = UpdateErr.Success;
             for (int index = 0; index < fileDown.SecList.Count; index++)
             {
                 uint memSecAddr = fileDown.SecList[index].MemAddr;
                 uint secLen = fileDown.SecList[index].SecLen;
-                te = EraseSecFlash(memSecAddr, secLen, (byte)fileDown.FileInfo.CPU, fileDown.IsMutiServo, fileDown.ModelInfo.BootVersion);
-                if (te != UpdateErr.Success) return te;
+                backErr = EraseSecFlash(memSecAddr, secLen, (byte)fileDown.FileInfo.CPU, fileDown.IsMutiServo, fileDown.ModelInfo.BootVersion);
+                if (backErr != UpdateErr.Success) return backErr;
             }
             return UpdateErr.Success;
         }
