@@ -14,8 +14,7 @@ namespace XNetSocketClient
     {
         /// <summary>
         /// Upper bound on words per request. WriteWords, ReadWords and WriteWord split larger
-        /// arrays into requests of at most this many words. GetFindDeviceTimeout also returns this
-        /// value as a 2000 ms timeout.
+        /// arrays into requests of at most this many words.
         /// </summary>
         private const int WORD_COUNT = 2000;/// 每次字数
 
@@ -526,7 +525,7 @@ namespace XNetSocketClient
         {
             // Port 0 gets 20000 ms because the gateway may broadcast and wait. Other ports get
             // 2000 ms.
-            return comNum == 0 ? 20000 : XNet.WORD_COUNT;
+            return comNum == 0 ? 20000 : 2000;
         }
 
         /// <summary>
@@ -626,23 +625,23 @@ namespace XNetSocketClient
                 // Expected data size after the 2-byte length and error byte. Bits take 1 offset
                 // byte plus the packed bytes rounded up; words take 2 bytes each. For example, 10
                 // bits give 1 + 2 = 3, so Size must be 6.
-                int sizeFromSStatu = 0;
+                int expectedSize = 0;
                 if (isBit)
                 {
-                    sizeFromSStatu++;
+                    expectedSize++;
                     int bitOffset = 0;
                     int length = bitOffset + count;
-                    sizeFromSStatu += length / 8;
+                    expectedSize += length / 8;
                     if (length % 8 != 0)
-                        sizeFromSStatu++;
+                        expectedSize++;
                 }
                 else
                 {
-                    sizeFromSStatu += count * 2;
+                    expectedSize += count * 2;
                 }
 
-                if (sizeFromSStatu != this._br.Size - 3)
-                    throw new Exception(string.Format("invalid comm buf size {0},should be {1}", this._br.Size, sizeFromSStatu + 3));
+                if (expectedSize != this._br.Size - 3)
+                    throw new Exception(string.Format("invalid comm buf size {0},should be {1}", this._br.Size, expectedSize + 3));
 
                 // The buffer is pinned only while the callback runs. The pointer must not be kept
                 // past it.
@@ -854,7 +853,7 @@ namespace XNetSocketClient
                 this._bw.Write(offset);
                 // Requests as many bytes as the slice holds. The return value is the count
                 // actually copied from the reply.
-                this._bw.Write((int)buf.Length);
+                this._bw.Write(buf.Length);
 
                 /// 申请数据流
                 this.Send_Recv();
@@ -874,7 +873,7 @@ namespace XNetSocketClient
                 this._bw.Write(objType);
                 this._bw.Write(objNo, 3);
                 this._bw.Write(offset);
-                this._bw.Write((int)buf.Length);
+                this._bw.Write(buf.Length);
 
                 // The data bytes are written in the switched byte order, which is then restored
                 // for later commands.
