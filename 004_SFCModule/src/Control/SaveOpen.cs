@@ -85,31 +85,31 @@ namespace SFCModule.Control
                         graphicsnodeTemp.Comment = saveStruct.PrimitiveComment;
                         // Dictionary.Add throws if two records share a row and column, so a file
                         // with a duplicate cell fails to load.
-                        primitiveDic.Add(p, graphicsnodeTemp as Primitive);
+                        primitiveDic.Add(p, graphicsnodeTemp);
                         break;
                     case PrimitiveType.NodeCommon:
                         primTemp= new NodeCommon(saveStruct.PrimitiveNum);
                         graphicsnodeTemp = primTemp as GraphicsNode;
                         graphicsnodeTemp.Comment = saveStruct.PrimitiveComment;
-                        primitiveDic.Add(p, graphicsnodeTemp as Primitive);
+                        primitiveDic.Add(p, graphicsnodeTemp);
                         break;
                     case PrimitiveType.NodeCondition:
                         primTemp = new NodeCondition(saveStruct.PrimitiveNum);
                         graphicsnodeTemp = primTemp as GraphicsNode;
                         graphicsnodeTemp.Comment = saveStruct.PrimitiveComment;
-                        primitiveDic.Add(p, graphicsnodeTemp as Primitive);
+                        primitiveDic.Add(p, graphicsnodeTemp);
                         break;
                     case PrimitiveType.NodeJump:
                         primTemp = new NodeJump(saveStruct.PrimitiveNum);
                         graphicsnodeTemp = primTemp as GraphicsNode;
                         graphicsnodeTemp.Comment = saveStruct.PrimitiveComment;
-                        primitiveDic.Add(p, graphicsnodeTemp as Primitive);
+                        primitiveDic.Add(p, graphicsnodeTemp);
                         break;
                     case PrimitiveType.NodeEnd:
                         primTemp = new NodeEnd(saveStruct.PrimitiveNum);
                         graphicsnodeTemp = primTemp as GraphicsNode;
                         graphicsnodeTemp.Comment = saveStruct.PrimitiveComment;
-                        primitiveDic.Add(p, graphicsnodeTemp as Primitive);
+                        primitiveDic.Add(p, graphicsnodeTemp);
                         break;
                     case PrimitiveType.LineSelectEnterLeft:
                         primTemp = new LineSelectEnterLeft();

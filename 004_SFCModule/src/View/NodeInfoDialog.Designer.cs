@@ -81,9 +81,9 @@ namespace SFCModule.View
 			this.Name = "NodeInfoDialog";
 			this.ShowInTaskbar = false;
 			this.Text = "节点信息设置";
-			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Form2_FormClosing);
-			this.Load += new System.EventHandler(this.Form2_Load);
-			this.MouseUp += new System.Windows.Forms.MouseEventHandler(this.Form2_MouseUp);
+			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.NodeInfoDialog_FormClosing);
+			this.Load += new System.EventHandler(this.NodeInfoDialog_Load);
+			this.MouseUp += new System.Windows.Forms.MouseEventHandler(this.NodeInfoDialog_MouseUp);
 			this.ResumeLayout(false);
 			this.PerformLayout();
 

@@ -58,16 +58,16 @@ namespace SFCModule.View
 			m_nodeNum.Focus();
 		}
 		
-		void Form2_Load(object sender, EventArgs e)
+		void NodeInfoDialog_Load(object sender, EventArgs e)
 		{
 			SetCapture(Handle);
 		}
 
-		void Form2_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e) {
+		void NodeInfoDialog_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e) {
 			ReleaseCapture();
 		}
 
-		void Form2_MouseUp(object sender, MouseEventArgs e) {
+		void NodeInfoDialog_MouseUp(object sender, MouseEventArgs e) {
 			Point m = PointToScreen(e.Location);
 			// Bounds is in screen coordinates, so a release outside the popup confirms it.
 			if (Bounds.Contains(m) == false) {

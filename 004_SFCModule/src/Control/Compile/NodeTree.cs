@@ -37,7 +37,6 @@ namespace SFCModule.Control.Compile
 
             foreach (KeyValuePair<Point, Primitive> item in sortDicElements)
             {
-                Point p = item.Key;
                 if (item.Value is GraphicsNode)
                 {
                     CreateNodeVirturalLine(item);
