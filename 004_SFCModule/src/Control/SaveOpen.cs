@@ -266,7 +266,7 @@ namespace SFCModule.Control
             BinaryFormatter binaryFormatter = new BinaryFormatter();
             // The binder rejects every type other than the save records, so a binary file holding
             // any other object graph fails to load.
-            binaryFormatter.Binder = new SaveTreeBinder();
+            binaryFormatter.Binder = new TypeCheckBinder(IsSaveTreeType);
             // The "as" cast yields null for a graph of another shape, and ListToDic then throws
             // when it enumerates that null.
             List<PrimitiveSaveTree> dataStructure;
@@ -393,7 +393,7 @@ namespace SFCModule.Control
             //反序列化bin文件内容
             BinaryFormatter binaryFormatter = new BinaryFormatter();
             // Uses the same type whitelist as the single-block binary load.
-            binaryFormatter.Binder = new SaveTreeBinder();
+            binaryFormatter.Binder = new TypeCheckBinder(IsSaveTreeType);
             List<List<PrimitiveSaveTree>> dataStructuresList;
             try
             {
@@ -418,27 +418,12 @@ namespace SFCModule.Control
         #endregion
 
         /// <summary>
-        /// 只允许反序列化储存数据类型
+        /// 只允许反序列化储存数据类型：记录列表、记录本身和PrimitiveType
         /// </summary>
-        sealed class SaveTreeBinder : SerializationBinder
+        static bool IsSaveTreeType(Type type)
         {
-            /// <summary>
-            /// Resolves the requested type, unwrapping an array to its element type, and allows
-            /// only the save record list shapes, the record itself and the PrimitiveType enum.
-            /// </summary>
-            public override Type BindToType(string assemblyName, string typeName)
-            {
-                Type type = Type.GetType(typeName + ", " + assemblyName);
-                // Array element types are checked because the serialized lists carry arrays of
-                // records internally.
-                Type checkType = (type != null && type.IsArray) ? type.GetElementType() : type;
-                if (checkType == typeof(List<PrimitiveSaveTree>) || checkType == typeof(List<List<PrimitiveSaveTree>>)
-                    || checkType == typeof(PrimitiveSaveTree) || checkType == typeof(PrimitiveType))
-                    return type;
-                // Any other type, or one that does not resolve, aborts deserialization with
-                // SerializationException.
-                throw new SerializationException("Unexpected type: " + typeName);
-            }
+            return type == typeof(List<PrimitiveSaveTree>) || type == typeof(List<List<PrimitiveSaveTree>>)
+                || type == typeof(PrimitiveSaveTree) || type == typeof(PrimitiveType);
         }
     }
 }

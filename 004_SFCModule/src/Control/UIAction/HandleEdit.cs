@@ -145,7 +145,7 @@ namespace SFCModule.Control.UIAction
                     return false;
                 MemoryStream stream = new MemoryStream(buf);
                 BinaryFormatter bf = new BinaryFormatter();
-                bf.Binder = new ClipboardDataBinder();
+                bf.Binder = new TypeCheckBinder(IsClipboardType);
                 List<ClipboardData> copyData;
                 try
                 {
@@ -219,18 +219,11 @@ namespace SFCModule.Control.UIAction
         /// <summary>
         /// 只允许反序列化剪贴板数据类型
         /// </summary>
-        sealed class ClipboardDataBinder : SerializationBinder
+        static bool IsClipboardType(Type type)
         {
-            public override Type BindToType(string assemblyName, string typeName)
-            {
-                Type type = Type.GetType(typeName + ", " + assemblyName);
-                Type checkType = (type != null && type.IsArray) ? type.GetElementType() : type;
-                if (checkType == typeof(List<ClipboardData>) || checkType == typeof(ClipboardData) || checkType == typeof(Point)
-                    || checkType == typeof(List<Directions>) || checkType == typeof(Directions) || checkType == typeof(PrimitiveType)
-                    || (checkType != null && checkType.IsSubclassOf(typeof(Primitive))))
-                    return type;
-                throw new SerializationException("Unexpected type: " + typeName);
-            }
+            return type == typeof(List<ClipboardData>) || type == typeof(ClipboardData) || type == typeof(Point)
+                || type == typeof(List<Directions>) || type == typeof(Directions) || type == typeof(PrimitiveType)
+                || (type != null && type.IsSubclassOf(typeof(Primitive)));
         }
 
         class ShearHandle
